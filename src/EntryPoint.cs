@@ -15,6 +15,31 @@ namespace SingleInstanceDetection
         }
     }
 
+    public class SingleInstanceManager : WindowsFormsApplicationBase
+    {
+        private SingleInstanceApplication myApplication;
+
+        public SingleInstanceManager()
+        {
+            IsSingleInstance = true;
+        }
+
+        protected override bool OnStartup(Microsoft.VisualBasic.ApplicationServices.StartupEventArgs e)
+        {
+            // first start: run the application, which shows the main window
+            myApplication = new SingleInstanceApplication();
+            myApplication.Run();
+            return false;
+        }
+
+        protected override void OnStartupNextInstance(StartupNextInstanceEventArgs e)
+        {
+            // later start: bring the window up and hand it the new command line
+            myApplication.Activate();
+            myApplication.PassArguments(e);
+        }
+    }
+
     public class SingleInstanceApplication : System.Windows.Application
     {
         protected override void OnStartup(System.Windows.StartupEventArgs e)

@@ -127,6 +127,13 @@ namespace _3D_Picture_Viewer
             typeof(System.Windows.Media.Media3D.ModelUIElement3D)
         );
 
+        /// <summary>
+        /// Background colour animation, kept in the window's resources
+        /// </summary>
+        private Storyboard BackgroundAnimation
+        {
+            get { return (Storyboard)FindResource("BackgroundAnimation"); }
+        }
         #endregion
 
         public MainWindow()
