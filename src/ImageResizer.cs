@@ -12,7 +12,7 @@ namespace _3D_Picture_Viewer
     {
         public static BitmapFrame FastResize(BitmapFrame bfPhoto, int nWidth, int nHeight)
         {
-            TransformedBitmap tbBitmap = new TransformedBitmap(bfPhoto, new ScaleTransform(nWidth / bfPhoto.Width, nHeight / bfPhoto.Height, 0, 0));
+            TransformedBitmap tbBitmap = new TransformedBitmap(bfPhoto, new ScaleTransform((double)nWidth / bfPhoto.PixelWidth, (double)nHeight / bfPhoto.PixelHeight, 0, 0));
             return BitmapFrame.Create(tbBitmap);
         }
 

@@ -1055,6 +1055,9 @@ namespace _3D_Picture_Viewer
             // clear pending images
             FilesLeft.Clear();
 
+            // hide the preview of a picture being removed
+            AnimatePreviewImage(false);
+
             // get our light id
             Visual3D firstObj = MainViewPort.Children[0];
 

@@ -40,7 +40,7 @@ namespace _3D_Picture_Viewer
             }
             set
             {
-                ModelTransform = new TranslateTransform3D(value.X - Location.X, value.Y - Location.Y, value.Z - Location.Z);
+                ModelTransform = new TranslateTransform3D(value.X - ModelSpace.X, value.Y - ModelSpace.Y, value.Z - ModelSpace.Z);
                 Model.Transform = ModelTransform;
             }
         }
