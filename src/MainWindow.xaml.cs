@@ -461,7 +461,7 @@ namespace _3D_Picture_Viewer
                 // create new _3d picture
                 MemoryStream stream = new MemoryStream(File.ReadAllBytes(imagePath));
                 BitmapFrame image = ImageResizer.ReadBitmapFrame(stream);
-                double ratio = (double)image.PixelHeight / (double)image.PixelWidth;
+                double ratio = (double)image.PixelHeight / image.PixelWidth;
                 int width = image.PixelWidth > ThumbnailWidth ? ThumbnailWidth : image.PixelWidth;
                 int height = (int)(ratio * width);
                 BitmapFrame resizedImage = ImageResizer.FastResize(image, width, height);

@@ -36,7 +36,7 @@ namespace _3D_Picture_Viewer
             get
             {
                 Matrix3D matrix = Model.Transform.Value;
-                return new Point3D(matrix.OffsetX + ModelSpace.X, Model.Transform.Value.OffsetY + ModelSpace.Y, Model.Transform.Value.OffsetZ + ModelSpace.Z);
+                return new Point3D(matrix.OffsetX + ModelSpace.X, matrix.OffsetY + ModelSpace.Y, matrix.OffsetZ + ModelSpace.Z);
             }
             set
             {
