@@ -649,20 +649,20 @@ namespace _3D_Picture_Viewer
                 this.ImageName.Text = myPicture.FileName;
 
             // animate image name label
-            DoubleAnimation myMoveAnimation2 = new DoubleAnimation();
-            myMoveAnimation2.To = AnimateIn ? 1 : 0;
-            myMoveAnimation2.Duration = new Duration(System.TimeSpan.FromSeconds(0.25));
-            Storyboard.SetTargetProperty(myMoveAnimation2, new PropertyPath(Control.OpacityProperty));
-            Storyboard.SetTargetName(myMoveAnimation2, this.ImageName.Name);
-            myStoryboard.Children.Add(myMoveAnimation2);
+            DoubleAnimation myNameFadeAnimation = new DoubleAnimation();
+            myNameFadeAnimation.To = AnimateIn ? 1 : 0;
+            myNameFadeAnimation.Duration = new Duration(System.TimeSpan.FromSeconds(0.25));
+            Storyboard.SetTargetProperty(myNameFadeAnimation, new PropertyPath(Control.OpacityProperty));
+            Storyboard.SetTargetName(myNameFadeAnimation, this.ImageName.Name);
+            myStoryboard.Children.Add(myNameFadeAnimation);
 
             // animate image name panel
-            ThicknessAnimation myMoveAnimation3 = new ThicknessAnimation();
-            myMoveAnimation3.To = new Thickness(10, 10, 10, AnimateIn ? 10 : 0);
-            myMoveAnimation3.Duration = new Duration(System.TimeSpan.FromSeconds(0.25));
-            Storyboard.SetTargetProperty(myMoveAnimation3, new PropertyPath(Control.MarginProperty));
-            Storyboard.SetTargetName(myMoveAnimation3, this.ImageNameBorder.Name);
-            myStoryboard.Children.Add(myMoveAnimation3);
+            ThicknessAnimation myNamePanelAnimation = new ThicknessAnimation();
+            myNamePanelAnimation.To = new Thickness(10, 10, 10, AnimateIn ? 10 : 0);
+            myNamePanelAnimation.Duration = new Duration(System.TimeSpan.FromSeconds(0.25));
+            Storyboard.SetTargetProperty(myNamePanelAnimation, new PropertyPath(Control.MarginProperty));
+            Storyboard.SetTargetName(myNamePanelAnimation, this.ImageNameBorder.Name);
+            myStoryboard.Children.Add(myNamePanelAnimation);
 
             // change the background image
             if (AnimateIn)
@@ -671,12 +671,12 @@ namespace _3D_Picture_Viewer
                 BackgroundImage.Source = myPicture.imageBrush.ImageSource;
             }
 
-            DoubleAnimation myMoveAnimation4 = new DoubleAnimation();
-            myMoveAnimation4.To = AnimateIn ? 0.25 : 0;
-            myMoveAnimation4.Duration = new Duration(System.TimeSpan.FromSeconds(0.25));
-            Storyboard.SetTargetProperty(myMoveAnimation4, new PropertyPath(Control.OpacityProperty));
-            Storyboard.SetTargetName(myMoveAnimation4, this.BackgroundImage.Name);
-            myStoryboard.Children.Add(myMoveAnimation4);
+            DoubleAnimation myBackgroundFadeAnimation = new DoubleAnimation();
+            myBackgroundFadeAnimation.To = AnimateIn ? 0.25 : 0;
+            myBackgroundFadeAnimation.Duration = new Duration(System.TimeSpan.FromSeconds(0.25));
+            Storyboard.SetTargetProperty(myBackgroundFadeAnimation, new PropertyPath(Control.OpacityProperty));
+            Storyboard.SetTargetName(myBackgroundFadeAnimation, this.BackgroundImage.Name);
+            myStoryboard.Children.Add(myBackgroundFadeAnimation);
 
             // attach events
             myStoryboard.Completed +=
@@ -1066,10 +1066,10 @@ namespace _3D_Picture_Viewer
             MainViewPort.Children.Add(firstObj);
 
             // remove all pictures from pictures collection
-            foreach (_3DPicture X in Pictures)
+            foreach (_3DPicture vPicture in Pictures)
             {
-                UnregisterName(X.TransformName);
-                X.Dispose();
+                UnregisterName(vPicture.TransformName);
+                vPicture.Dispose();
             }
             
             Pictures.Clear();
